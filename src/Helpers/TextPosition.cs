@@ -1,0 +1,8 @@
+namespace Blazor.ManagedGraphics.Helpers;
+
+internal enum TextPosition
+{
+    Top,
+    Bottom,
+    Centered,
+}
