@@ -39,8 +39,8 @@ namespace Blazor.ManagedGraphics
 
         public static string StreamToString(Stream stream)
         {
-            // Rewinds before reading, so the stream must support seeking.
-            stream.Position = 0;
+            // Rewinds a stream that can seek; one that cannot is read from where it stands.
+            if (stream.CanSeek) stream.Position = 0;
             using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
             {
                 return reader.ReadToEnd();

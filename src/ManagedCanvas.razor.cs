@@ -150,8 +150,8 @@ namespace Blazor.ManagedGraphics
             await _domHelper.RegisterResizeObserver<ManagedCanvas>(_jsContainerDiv!, dotNetRef);
             _jsCanvas = await _domHelper.GetIJSObjectReference(Canvas.CanvasReference);
             // Cancelling dragover is what lets the browser deliver drop events to the canvas.
-            await _domHelper.SetAttribute<string>(_jsCanvas, "ondragover", "e.preventDefault()");
-            await _domHelper.SetAttribute<string>(_jsCanvas, "ondrop", "e.preventDefault()");
+            await _domHelper.SetAttribute<string>(_jsCanvas, "ondragover", "event.preventDefault()");
+            await _domHelper.SetAttribute<string>(_jsCanvas, "ondrop", "event.preventDefault()");
             _canvasContext = await Canvas.CreateCanvas2DAsync();
             
             await InitializeBackgroundImg();
@@ -497,8 +497,8 @@ namespace Blazor.ManagedGraphics
         
 
         /// <summary>
-        /// Declared async void because the canvas callbacks are plain Actions. Because of the
-        /// short-circuit, once an element returns true the remaining elements are not called.
+        /// Declared async void because the canvas callbacks are plain Actions. Every element is
+        /// called and told whether an earlier one took the event.
         /// </summary>
         private async void OnMouseMove(MouseEventArgs args)
         {
@@ -508,7 +508,7 @@ namespace Blazor.ManagedGraphics
             var alreadyMouseMove = false;
             foreach (var el in GetElementsByType<IMouseMoveCanvasElement>())
             {
-                alreadyMouseMove = alreadyMouseMove || await el.OnMouseMouse(x, y, this, alreadyMouseMove);
+                alreadyMouseMove = await el.OnMouseMouse(x, y, this, alreadyMouseMove) || alreadyMouseMove;
             }
 
             await this.Draw();
@@ -520,7 +520,7 @@ namespace Blazor.ManagedGraphics
             var alreadyMouseClick = false;
             foreach (var el in GetElementsByType<IClickableCanvasElement>())
             {
-                alreadyMouseClick = alreadyMouseClick || await el.OnMouseClick(x, y, this, alreadyMouseClick);
+                alreadyMouseClick = await el.OnMouseClick(x, y, this, alreadyMouseClick) || alreadyMouseClick;
             }
             await this.Draw();
         }
@@ -531,7 +531,7 @@ namespace Blazor.ManagedGraphics
             var alreadyMouseDblClick = false;
             foreach (var el in GetElementsByType<IClickableCanvasElement>())
             {
-                alreadyMouseDblClick = alreadyMouseDblClick || await el.OnMouseDblClick(x, y, this, alreadyMouseDblClick);
+                alreadyMouseDblClick = await el.OnMouseDblClick(x, y, this, alreadyMouseDblClick) || alreadyMouseDblClick;
             }
             await this.Draw();
         }
@@ -543,7 +543,7 @@ namespace Blazor.ManagedGraphics
             var alreadyMouseUp = false;
             foreach (var el in GetElementsByType<IMouseDownUpCanvasElement>())
             {
-                alreadyMouseUp = alreadyMouseUp || await el.OnMouseUp(x, y, this, alreadyMouseUp);
+                alreadyMouseUp = await el.OnMouseUp(x, y, this, alreadyMouseUp) || alreadyMouseUp;
             }
             await this.Draw();
         }
@@ -555,7 +555,7 @@ namespace Blazor.ManagedGraphics
             var alreadyMouseDown = false;
             foreach (var el in GetElementsByType<IMouseDownUpCanvasElement>())
             {
-                alreadyMouseDown = alreadyMouseDown || await el.OnMouseDown(x, y, this, alreadyMouseDown); ;
+                alreadyMouseDown = await el.OnMouseDown(x, y, this, alreadyMouseDown) || alreadyMouseDown; ;
             }
             await this.Draw();
         }
@@ -570,7 +570,7 @@ namespace Blazor.ManagedGraphics
             var alreadyMouseOut = false;
             foreach (var el in GetElementsByType<IMouseOutCanvasElement>())
             {
-                alreadyMouseOut = alreadyMouseOut || await el.OnMouseOut(this, alreadyMouseOut);
+                alreadyMouseOut = await el.OnMouseOut(this, alreadyMouseOut) || alreadyMouseOut;
             }
             await this.Draw();
         }

@@ -37,7 +37,13 @@ namespace Blazor.ManagedGraphics.Models.CanvasElements
         Task<bool> OnMouseOut(ManagedCanvas canvas, bool alreadyCatched);
     }
 
-    
+    /// <summary>
+    /// Marks an element that the canvas draws once into its cached background snapshot.
+    /// </summary>
+    public interface IBackgroundCanvasElement : ICanvasElement
+    {
+    }
+
     public interface IClickableCanvasElement : ICanvasElement
     {
         Task<bool> OnMouseClick(double x, double y, ManagedCanvas canvas, bool alreadyCatched);

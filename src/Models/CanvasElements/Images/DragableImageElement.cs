@@ -37,7 +37,7 @@ namespace Blazor.ManagedGraphics.Models.CanvasElements.Images
                 // Redraw is left to the NeedToRedraw flag set next.
                 if (TopLevelOnDrag)
                 {
-                    await canvas.AddOrUpdateCanvasElement(this, redraw: false, guard: false);
+                    await canvas.AddOrUpdateCanvasElement(this, keepPosition: false, draw: false);
 
                     AsBeenUpdated();
                 }
@@ -143,7 +143,7 @@ namespace Blazor.ManagedGraphics.Models.CanvasElements.Images
                     {
                         await OnRemove(this);
                     }
-                    await canvas.RemoveCanvasElement(this, redraw: false);
+                    await canvas.RemoveCanvasElement(this, draw: false);
                 }
                 return true;
             }

@@ -7,7 +7,7 @@ namespace Blazor.ManagedGraphics.Models.CanvasElements.Polygons
     /// A polygon that runs callbacks on click or double click and uses a different colour while the
     /// pointer is over it.
     /// </summary>
-    public class ClickablePolygon : Polygon, IClickableCanvasElement
+    public class ClickablePolygon : Polygon, IClickableCanvasElement, IMouseMoveCanvasElement, IMouseOutCanvasElement
     {
         #region Field
 

@@ -10,7 +10,7 @@ namespace Blazor.ManagedGraphics.Models.CanvasElements.Polygons
     /// A polygon whose corners can be dragged, added at an edge midpoint by clicking the "+"
     /// anchor, and removed by double click.
     /// </summary>
-    public class EditablePolygon : Polygon, IMouseDownUpCanvasElement, IClickableCanvasElement
+    public class EditablePolygon : Polygon, IMouseDownUpCanvasElement, IClickableCanvasElement, IMouseMoveCanvasElement, IMouseOutCanvasElement
     {
         #region Field
 

@@ -68,6 +68,11 @@ namespace Blazor.ManagedGraphics.Models.CanvasElements.Polygons
             _vertices = new ObservedList<Point>(new List<Point>(), AsBeenUpdated);
         }
 
+        public Polygon(ManagedCanvas canvas)
+        {
+            _vertices = new ObservedList<Point>(GetCenteredSquareVertices(canvas), AsBeenUpdated);
+        }
+
         #endregion
 
         #region Implementation

@@ -10,7 +10,7 @@ namespace Blazor.ManagedGraphics.Models.CanvasElements.Polygons
     /// An axis-aligned rectangle moved by dragging its inside or resized by dragging a corner; the
     /// four corner objects are fixed and only their coordinates change.
     /// </summary>
-    public class ResizableRectangle : Polygon, IMouseDownUpCanvasElement, IClickableCanvasElement
+    public class ResizableRectangle : Polygon, IMouseDownUpCanvasElement, IClickableCanvasElement, IMouseMoveCanvasElement, IMouseOutCanvasElement
     {
         #region Field
         private bool _isSelected;
@@ -63,16 +63,12 @@ namespace Blazor.ManagedGraphics.Models.CanvasElements.Polygons
         #endregion
         #region Constructor
 
-        /// <summary>
-        /// Arguments are stored crosswise: top becomes _left, bottom _right, left _top and right
-        /// _bottom. Callers must pass values in that sense.
-        /// </summary>
         public ResizableRectangle(double top, double bottom, double left, double right) : base()
         {
-            _left = top;
-            _right = bottom;
-            _top = left;
-            _bottom = right;
+            _left = left;
+            _right = right;
+            _top = top;
+            _bottom = bottom;
 
             _vertices.Clear();
 
