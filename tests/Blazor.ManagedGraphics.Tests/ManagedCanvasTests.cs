@@ -1,6 +1,5 @@
 using Blazor.ManagedGraphics.Helpers;
 using Blazor.ManagedGraphics.Models.CanvasElements.Polygons;
-using Blazor.ManagedGraphics.Models.CanvasElements.Utils;
 using Bunit;
 using Xunit;
 
