@@ -143,11 +143,11 @@ namespace Blazor.ManagedGraphics
             if (Canvas == null)
                 throw new ArgumentNullException(nameof(Canvas));
 
-            var dotNetRef = DotNetObjectReference.Create(this);
+            _dotNetRef = DotNetObjectReference.Create(this);
             _jsContainerDiv = await _domHelper.GetIJSObjectReference(_containerDiv);
-            // The observer calls the JSInvokable Rescale through dotNetRef whenever the container
-            // is resized.
-            await _domHelper.RegisterResizeObserver<ManagedCanvas>(_jsContainerDiv!, dotNetRef);
+            // The observer calls the JSInvokable Rescale through _dotNetRef whenever the container
+            // is resized, until the container leaves the page.
+            await _domHelper.RegisterResizeObserver<ManagedCanvas>(_jsContainerDiv!, _dotNetRef);
             _jsCanvas = await _domHelper.GetIJSObjectReference(Canvas.CanvasReference);
             // Cancelling dragover is what lets the browser deliver drop events to the canvas.
             await _domHelper.SetAttribute<string>(_jsCanvas, "ondragover", "event.preventDefault()");
@@ -160,6 +160,8 @@ namespace Blazor.ManagedGraphics
             await Draw();
             _rendered = true;
         }
+
+        private DotNetObjectReference<ManagedCanvas>? _dotNetRef;
 
         private SemaphoreSlim _drawSemaphore = new SemaphoreSlim(1);
         private SemaphoreSlim _initBackgroundSemaphore = new SemaphoreSlim(1);
@@ -197,30 +199,43 @@ namespace Blazor.ManagedGraphics
                 return;
 
             await _initBackgroundSemaphore.WaitAsync();
-
-            if (BackgroundSrc != null)
+            try
             {
-                // The internal size is the image size scaled by the ratio derived from the default
-                // size. The casts to long truncate.
-                _backgroundImg = await _domHelper.CreateAndLoadImage(BackgroundSrc);
-                var imgHeight = await _domHelper.GetProperty<double>(_backgroundImg, "height");
-                var imgWidth = await _domHelper.GetProperty<double>(_backgroundImg, "width");
-                var scale = CalculationsHelper.CalculateRationFromContainerDimensions(DefaultInternalHeight, DefaultInternalWidth, imgHeight, imgWidth);
-                _internalHeight = (long)(imgHeight * scale);
-                _internalWidth = (long)(imgWidth * scale);
+                var previousImg = _backgroundImg;
+                if (BackgroundSrc != null)
+                {
+                    // The internal size is the image size scaled by the ratio derived from the default
+                    // size. The casts to long truncate.
+                    _backgroundImg = await _domHelper.CreateAndLoadImage(BackgroundSrc);
+                    var imgHeight = await _domHelper.GetProperty<double>(_backgroundImg, "height");
+                    var imgWidth = await _domHelper.GetProperty<double>(_backgroundImg, "width");
+                    var scale = CalculationsHelper.CalculateRationFromContainerDimensions(DefaultInternalHeight, DefaultInternalWidth, imgHeight, imgWidth);
+                    _internalHeight = (long)(imgHeight * scale);
+                    _internalWidth = (long)(imgWidth * scale);
+                }
+                else
+                {
+
+                    _backgroundImg = null;
+                    _internalHeight = DefaultInternalHeight;
+                    _internalWidth = DefaultInternalWidth;
+
+                }
+                // Makes the next Draw rebuild the cached background snapshot.
+                _drawBackground= true;
+
+                // The replaced image is released once no draw in progress can still use it.
+                if (previousImg != null)
+                {
+                    await WaitUntilDrawFinished();
+                    await previousImg.DisposeAsync();
+                }
             }
-            else
+            finally
             {
-
-                _backgroundImg = null;
-                _internalHeight = DefaultInternalHeight;
-                _internalWidth = DefaultInternalWidth;
-
+                // Released even when the image fails to load, so later initializations can run.
+                _initBackgroundSemaphore.Release();
             }
-            // Makes the next Draw rebuild the cached background snapshot.
-            _drawBackground= true;
-
-            _initBackgroundSemaphore.Release();
 
             await Rescale();
         }
@@ -300,6 +315,12 @@ namespace Blazor.ManagedGraphics
 
                     await _canvasContext.EndBatchAsync();
                     var imgBase64 = await _jsCanvas!.InvokeAsync<string>("toDataURL", "image/png");
+                    // The previous snapshot is disposed before replacement so its JavaScript image
+                    // is released.
+                    if (background != null)
+                    {
+                        await background.DisposeAsync();
+                    }
                     background = await _domHelper.CreateAndLoadImage(imgBase64);
                     _drawBackground = false;
                     // Called after _drawBackground is reset so the style switches the canvas back
@@ -612,11 +633,12 @@ namespace Blazor.ManagedGraphics
 
         /// <summary>
         /// Disposed makes Draw swallow failures. With _domHelper cleared, later Draw and Rescale
-        /// calls return early.
+        /// calls return early. Disposing _dotNetRef leaves the browser no way to reach this component.
         /// </summary>
         public async ValueTask DisposeAsync()
         {
             Disposed = true;
+            _dotNetRef?.Dispose();
             _js = null;
             _jsCanvas = null;
             Canvas = null;

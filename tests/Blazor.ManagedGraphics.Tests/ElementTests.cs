@@ -102,7 +102,7 @@ public class ElementTests : CanvasTestBase
         await Add(image);
 
         var calls = LastCalls();
-        Assert.Contains(calls, c => c[0] as string == "drawImage" && c.Skip(2).SequenceEqual(new object[] { 425.0, 425.0, 150.0, 75.0 }));
+        Assert.Contains(calls, c => c[0] as string == "drawImage" && c.Skip(2).SequenceEqual(new object[] { 425.0, 462.5, 150.0, 75.0 }));
         Assert.Equal(new object[] { "one", 500.0, 567.5, "two", 500.0, 612.5 }, calls.Where(c => c[0] as string == "fillText").SelectMany(c => c.Skip(1)));
         Assert.True(image.IsInside(425, 575, Cut.Instance));
         Assert.False(image.IsInside(424, 500, Cut.Instance));

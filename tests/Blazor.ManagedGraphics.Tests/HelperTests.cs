@@ -84,7 +84,10 @@ public class HelperTests
         var line = new Line(start, new Point(10, 0));
 
         Assert.Equal(3, line.DistanceFrom(5, 3));
+        Assert.Equal(3, line.DistanceFrom(5, -3));
         Assert.Equal(double.MaxValue, line.DistanceFrom(20, 1));
+        Assert.Equal(double.MaxValue, line.DistanceFrom(-20, 1));
+        Assert.Equal(double.MaxValue, new Line(new Point(0, 0), new Point(0, 10)).DistanceFrom(1, 20));
 
         start.X = 4;
         Assert.Equal((7, 0), (line.Center.X, line.Center.Y));

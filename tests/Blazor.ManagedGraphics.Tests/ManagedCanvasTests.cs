@@ -1,6 +1,8 @@
+using System.Reflection;
 using Blazor.ManagedGraphics.Helpers;
 using Blazor.ManagedGraphics.Models.CanvasElements.Polygons;
 using Bunit;
+using Microsoft.JSInterop;
 using Xunit;
 
 namespace Blazor.ManagedGraphics.Tests;
@@ -49,6 +51,67 @@ public class ManagedCanvasTests : CanvasTestBase
         Cut.Render(p => p.Add(c => c.BackgroundSrc, "b.png"));
         Cut.WaitForAssertion(() => Assert.Contains(Module.Invocations["createAndLoadImage"], i => (string?)i.Arguments[0] == "b.png"));
         Assert.Equal("drawImage", LastCalls()[0][0]);
+    }
+
+    /// <summary>
+    /// Answers createAndLoadImage for the urls it matches, with a set image or a load failure.
+    /// </summary>
+    private sealed class ImageLoads : JSRuntimeInvocationHandlerBase<IJSObjectReference>
+    {
+        public ImageLoads(Func<string?, bool> url) : base(i => i.Identifier == "createAndLoadImage" && url((string?)i.Arguments[0]), false) { }
+        public void Give(IJSObjectReference image) => SetResultBase(image);
+        public void Fail() => SetExceptionBase(new JSException("Could not load image"));
+    }
+
+    /// <summary>
+    /// A JS reference that counts its disposals.
+    /// </summary>
+    public class DisposalCounter : DispatchProxy
+    {
+        public int Disposals;
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            Disposals++;
+            return ValueTask.CompletedTask;
+        }
+    }
+
+    [Fact]
+    public async Task A_background_that_fails_to_load_leaves_the_initialization_free()
+    {
+        var missing = new ImageLoads(url => url == "missing.png");
+        missing.Fail();
+        Module.AddInvocationHandler(missing);
+        var canvas = RenderCanvas();
+
+        // bUnit reports the failure from the render, or later if the load fails after it.
+        var failure = Record.Exception(() => Cut.Render(p => p.Add(c => c.BackgroundSrc, "missing.png"))) ?? await Renderer.UnhandledException;
+        Assert.IsType<JSException>(failure);
+        await Cut.InvokeAsync(canvas.WaitUntilBackgroundInitilized).WaitAsync(TimeSpan.FromSeconds(5));
+    }
+
+    [Fact]
+    public async Task The_images_a_rebuild_replaces_and_the_resize_callback_are_released_at_disposal()
+    {
+        Module.Setup<double>("getProperty", _ => true).SetResult(1000);
+        var first = DispatchProxy.Create<IJSObjectReference, DisposalCounter>();
+        var later = DispatchProxy.Create<IJSObjectReference, DisposalCounter>();
+        var loads = new ImageLoads(url => url == "a.png");
+        loads.Give(first);
+        Module.AddInvocationHandler(loads);
+        loads = new ImageLoads(url => url != "a.png");
+        loads.Give(later);
+        Module.AddInvocationHandler(loads);
+        RenderCanvas(p => p.Add(c => c.BackgroundSrc, "a.png"));
+
+        Cut.Render(p => p.Add(c => c.BackgroundSrc, "b.png"));
+        // The first image, and the first snapshot once the new source has rebuilt the background.
+        Cut.WaitForAssertion(() => Assert.Equal((1, 1), (((DisposalCounter)(object)first).Disposals, ((DisposalCounter)(object)later).Disposals)));
+
+        var dotNetRef = (DotNetObjectReference<ManagedCanvas>)Module.Invocations["registerResizeObserver"].Single().Arguments[1]!;
+        await DisposeComponentsAsync();
+        Assert.Throws<ObjectDisposedException>(() => dotNetRef.Value);
     }
 
     [Fact]

@@ -33,8 +33,10 @@ export function createAndLoadImage(url) {
     });
 }
 
+// The observer is removed once the target has left the page, whose component is then disposed.
 export function registerResizeObserver(target, dotNetRef) {
-    new ResizeObserver(() => dotNetRef.invokeMethodAsync('Rescale')).observe(target);
+    const observer = new ResizeObserver(() => target.isConnected ? dotNetRef.invokeMethodAsync('Rescale') : observer.disconnect());
+    observer.observe(target);
 }
 
 export function addDimensionsToSVG(svg, width, height) {

@@ -81,7 +81,8 @@ namespace Blazor.ManagedGraphics.Models.CanvasElements.Images
             }
             var circleLeftCorner = LeftCorner;
 
-            await canvas.CanvasContext.DrawImageAsync(_img, circleLeftCorner.X, circleLeftCorner.Y, _scaledImgWidth, _scaledImgHeight);
+            // Centred in the Width square, so the label below follows the image's own bottom.
+            await canvas.CanvasContext.DrawImageAsync(_img, circleLeftCorner.X + (Width - _scaledImgWidth) / 2, circleLeftCorner.Y + (Width - _scaledImgHeight) / 2, _scaledImgWidth, _scaledImgHeight);
 
             var ctx = canvas.CanvasContext;
             if(Label != null)

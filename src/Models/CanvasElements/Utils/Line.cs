@@ -47,9 +47,9 @@ namespace Blazor.ManagedGraphics.Models.CanvasElements.Utils
 
         public double DistanceFrom(double x, double y)
         {
-            if ((x > Start.X && x > End.X && x > End.X && x > Start.X) ||
-                (y < Start.Y && x < End.Y && y < End.Y && x < Start.Y)
-                )
+            // A point beyond Start or beyond End along the segment is out of its reach, on any side.
+            var along = (x - Start.X) * (End.X - Start.X) + (y - Start.Y) * (End.Y - Start.Y);
+            if (along < 0 || along > _distanceDenominator * _distanceDenominator)
                 return double.MaxValue; //out of box
 
             //Distance du point à la droite
