@@ -576,7 +576,7 @@ namespace Blazor.ManagedGraphics
             var alreadyMouseDown = false;
             foreach (var el in GetElementsByType<IMouseDownUpCanvasElement>())
             {
-                alreadyMouseDown = await el.OnMouseDown(x, y, this, alreadyMouseDown) || alreadyMouseDown; ;
+                alreadyMouseDown = await el.OnMouseDown(x, y, this, alreadyMouseDown) || alreadyMouseDown;
             }
             await this.Draw();
         }
@@ -674,8 +674,8 @@ namespace Blazor.ManagedGraphics
                 }
             }
             builder.OpenComponent<BECanvas>(10);
-            builder.AddAttribute(11, "Height", (object)CurrentInternalHeight);
-            builder.AddAttribute(12, "Width", (object)CurrentInternalWidth);
+            builder.AddAttribute(11, "Height", CurrentInternalHeight);
+            builder.AddAttribute(12, "Width", CurrentInternalWidth);
             builder.AddAttribute(13, "OnMouseMove", new Action<MouseEventArgs>(OnMouseMove));
             builder.AddAttribute(14, "OnMouseDown", new Action<MouseEventArgs>(OnMouseDown));
             builder.AddAttribute(15, "OnMouseUp", new Action<MouseEventArgs>(OnMouseUp));

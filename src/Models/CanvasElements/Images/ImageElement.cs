@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Blazor.ManagedGraphics.Helpers;
 using Blazor.ManagedGraphics.JsInterop;
 using Blazor.ManagedGraphics.Models.CanvasElements.Utils;
-using BlazorExtCanvas = Blazor.Extensions.Canvas.Canvas2D;
 namespace Blazor.ManagedGraphics.Models.CanvasElements.Images
 {
     /// <summary>
