@@ -245,14 +245,10 @@ namespace Blazor.ManagedGraphics.Models.CanvasElements.Polygons
             {
                 double deltaX = _previousDragAndDropPosition.X - x;
                 double deltaY = _previousDragAndDropPosition.Y - y;
-                double newtop = _top - deltaY;
-                double newbottom = _bottom - deltaY;
-                double newleft = _left - deltaX;
-                double newright = _right - deltaX;
-                _left = newleft;
-                _top = newtop;
-                _bottom = newbottom;
-                _right = newright;
+                _left -= deltaX;
+                _top -= deltaY;
+                _bottom -= deltaY;
+                _right -= deltaX;
 
                 _previousDragAndDropPosition.X = x;
                 _previousDragAndDropPosition.Y = y;
